@@ -8,7 +8,7 @@ namespace LANBERO.Application.HangFireEvents;
 /// <summary>
 /// Cancels execution when OnCreated found a processing job with the same id.
 /// </summary>
-public class SingleThreadPerJobIdFilterAttribute : JobFilterAttribute, IServerFilter
+public class SingleThreadPerJobIdFilterAttribute : JobFilterAttribute, IServerFilter, IClientFilter
 {
     private readonly static ConcurrentDictionary<string, object> LockObjects = new();
     /// <summary>

@@ -70,6 +70,7 @@ public class EventDataConnector(IServiceScopeFactory serviceScopeFactory,
                     {
                         outBoxEvent.Completed = true;
                         outBoxEvent.EventStatus = EventStatus.Success;
+                        repository.Update(outBoxEvent);
                         continue;
                     }
 
