@@ -78,8 +78,8 @@ public class LogSink : ILoggerProvider
 
 /// <summary>
 /// Starts the program twice from Program, each on a SQLite file of its own: Events with
-/// SiteSettings:EnableEvents true and the caller's mapper and handler, Plain with events off and the
-/// program's own mapper. Hangfire keeps its state per process, so the tests share these hosts.
+/// SiteSettings:EnableEvents true, the caller's mapper and handler and a log sink, Plain with events
+/// off and the program's own mapper. Hangfire keeps its state per process, so the tests share these hosts.
 /// </summary>
 public sealed class BackendFixture : IDisposable
 {
@@ -87,7 +87,7 @@ public sealed class BackendFixture : IDisposable
 
     public WebApplicationFactory<Program> Events { get; }
     public WebApplicationFactory<Program> Plain { get; }
-    public LogSink PlainLogs { get; } = new();
+    public LogSink Logs { get; } = new();
     public List<string> RecurringJobIdsAtStart { get; }
 
     public BackendFixture()
@@ -96,8 +96,8 @@ public sealed class BackendFixture : IDisposable
         {
             services.AddSingleton<IIntegrationEventMapper, OrderMapper>();
             services.AddTransient<INotificationHandler<OrderPlacedIntegrationEvent>, OrderPlacedHandler>();
-        }));
-        Plain = Start(false, builder => builder.ConfigureLogging(logging => logging.AddProvider(PlainLogs)));
+        }).ConfigureLogging(logging => logging.AddProvider(Logs)));
+        Plain = Start(false, _ => { });
 
         _ = Events.Services;
         using (var connection = JobStorage.Current.GetConnection())
@@ -170,8 +170,8 @@ public sealed class BackendFixture : IDisposable
         return db.SaveChangesAsync();
     });
 
-    public Task<List<IntegrationOutBox>> Rows() =>
-        InScope(sp => sp.GetRequiredService<BackendDbContext>().Set<IntegrationOutBox>().AsNoTracking().ToListAsync());
+    public Task<List<IntegrationOutBox>> Rows(WebApplicationFactory<Program>? host = null) =>
+        InScope(sp => sp.GetRequiredService<BackendDbContext>().Set<IntegrationOutBox>().AsNoTracking().ToListAsync(), host);
 
     public void Dispose()
     {

@@ -52,7 +52,7 @@ public class BackendTests(BackendFixture fixture)
     }
 
     [Fact]
-    public async Task Record_stores_a_ready_row_named_after_the_event()
+    public async Task Record_stores_a_ready_row_named_after_the_event_and_none_for_a_dropped_one()
     {
         await fixture.Reset();
 
@@ -61,16 +61,19 @@ public class BackendTests(BackendFixture fixture)
         var row = Assert.Single(await fixture.Rows());
         Assert.Equal((nameof(OrderPlacedIntegrationEvent), EventStatus.Ready), (row.EventName, row.EventStatus));
         Assert.Contains("\"Name\":\"book\"", row.Data);
+
+        await fixture.Send(new CreateIntegrationEventCommand { Event = new OrderPlaced("dropped") }, fixture.Plain);
+        Assert.Empty(await fixture.Rows(fixture.Plain));
     }
 
     [Fact]
-    public async Task Pipeline_logs_and_rethrows_when_the_programs_mapper_records_nothing()
+    public async Task Pipeline_logs_and_rethrows_when_the_request_fails()
     {
-        var thrown = await Assert.ThrowsAsync<Exception>(() =>
-            fixture.Send(new CreateIntegrationEventCommand { Event = new OrderPlaced("none") }, fixture.Plain));
+        // The caller's mapper cannot map a missing event.
+        var thrown = await Assert.ThrowsAsync<NullReferenceException>(() =>
+            fixture.Send(new CreateIntegrationEventCommand { Event = null! }));
 
-        Assert.Equal("No changes was made", thrown.Message);
-        var logged = Assert.Single(fixture.PlainLogs.Errors, e => e.Category == typeof(CreateIntegrationEventCommand).FullName);
+        var logged = Assert.Single(fixture.Logs.Errors, e => e.Category == typeof(CreateIntegrationEventCommand).FullName);
         Assert.Same(thrown, logged.Exception);
     }
 
@@ -81,7 +84,8 @@ public class BackendTests(BackendFixture fixture)
         var ready = fixture.Row("ready");
         var tired = fixture.Row("tired", attempts: 10);
         var empty = new IntegrationOutBox(Guid.NewGuid(), "EmptyEvent", "{}") { EventStatus = EventStatus.Ready };
-        await fixture.Add(ready, tired, empty);
+        var unknown = new IntegrationOutBox(Guid.NewGuid(), "RenamedEvent", "{}") { EventStatus = EventStatus.Ready };
+        await fixture.Add(unknown, ready, tired, empty);
 
         var claimed = Assert.IsType<OrderPlacedIntegrationEvent>(Assert.Single(await Connector().FetchPendingEvents()));
 
@@ -90,7 +94,9 @@ public class BackendTests(BackendFixture fixture)
         Assert.Equal(EventStatus.Processing, rows[ready.Id].EventStatus);
         Assert.Equal((false, EventStatus.Ready), (rows[tired.Id].Completed, rows[tired.Id].EventStatus));
         Assert.Equal((true, EventStatus.Success), (rows[empty.Id].Completed, rows[empty.Id].EventStatus));
+        Assert.Equal((EventStatus.Ready, 1), (rows[unknown.Id].EventStatus, rows[unknown.Id].Attempts));
 
+        await fixture.Reset();
         await fixture.Add(Enumerable.Range(0, 11).Select(i => fixture.Row($"batch {i}")).ToArray());
         Assert.Equal(10, (await Connector().FetchPendingEvents()).Count);
         Assert.Single(await Connector().FetchPendingEvents());
@@ -120,6 +126,7 @@ public class BackendTests(BackendFixture fixture)
         await fixture.Reset();
         var ok = fixture.Row("ok");
         var failing = fixture.Row("fail");
+        failing.EventStatus = EventStatus.Processing;
         await fixture.Add(ok, failing);
         var manager = fixture.Events.Services.GetRequiredService<EventManager>();
         var stray = OrderPlacedIntegrationEvent.For("stray");
@@ -132,6 +139,7 @@ public class BackendTests(BackendFixture fixture)
         Assert.Equal((true, EventStatus.Completed, 1), (rows[ok.Id].Completed, rows[ok.Id].EventStatus, rows[ok.Id].Attempts));
         Assert.Equal((false, EventStatus.Ready, 1), (rows[failing.Id].Completed, rows[failing.Id].EventStatus, rows[failing.Id].Attempts));
         Assert.NotNull(rows[failing.Id].LastAttemptOn);
+        Assert.Contains(fixture.Logs.Errors, e => e.Exception?.Message == "handler failed");
         Assert.Contains(OrderPlacedHandler.Received, e => e.Id == ok.Id);
         Assert.DoesNotContain(OrderPlacedHandler.Received, e => e.Id == stray.Id);
     }

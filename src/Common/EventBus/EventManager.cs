@@ -48,11 +48,13 @@ public class EventManager
                     outBox.Completed = true;
                     outBox.EventStatus = EventStatus.Completed;
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // Publish failures are swallowed here; the row keeps its status and the
-                    // attempt is saved in the finally block.
+                    // A failed publish is logged and the row goes back to Ready, so the claim takes
+                    // it again until its attempts run out; the attempt is saved in the finally block.
+                    _logger.LogError(ex, "Publishing event {Id} failed", @event.Id);
                     outBox.Completed = false;
+                    outBox.EventStatus = EventStatus.Ready;
                 }
                 finally
                 {
@@ -67,7 +69,7 @@ public class EventManager
             {
                 // Errors loading or saving the row are logged and not rethrown, so the job itself
                 // ends without an exception.
-                _logger.LogError(ex, $"Error handling integration event - {ex}", ex.ToString());
+                _logger.LogError(ex, "Error handling integration event - {Exception}", ex.ToString());
             }
             finally
             {

@@ -61,7 +61,21 @@ public class EventDataConnector(IServiceScopeFactory serviceScopeFactory,
                     
                     logger.LogInformation("Using available handlers " + handlers);
 
-                    var integrationEvent = eventMapper.Factory.Create(outBoxEvent);
+                    IntegrationEvent integrationEvent;
+                    try
+                    {
+                        integrationEvent = eventMapper.Factory.Create(outBoxEvent);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A row that cannot be rebuilt goes back to Ready with one more attempt, so
+                        // the rest of the batch is still handled and the claim gives up on it after 10.
+                        logger.LogError(ex, "Event {Id} could not be rebuilt", outBoxEvent.Id);
+                        outBoxEvent.Attempts += 1;
+                        outBoxEvent.EventStatus = EventStatus.Ready;
+                        repository.Update(outBoxEvent);
+                        continue;
+                    }
                    
                     logger.LogInformation("Event has been mapped to " + integrationEvent?.GetType().FullName);
 
@@ -88,7 +102,7 @@ public class EventDataConnector(IServiceScopeFactory serviceScopeFactory,
         {
             // Errors are only logged, and the caller gets whatever events were added before the
             // failure, possibly none.
-            logger.LogInformation(ex, "Exception occured");
+            logger.LogError(ex, "Exception occured");
 
         }
         finally

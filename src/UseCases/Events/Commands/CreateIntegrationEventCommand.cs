@@ -18,11 +18,12 @@ public class CreateIntegrationEventCommand : IRequest
         {
             // One domain event may map to several outbox rows, or to none.
             var events = integrationEventMapper.Map([request.Event]);
+            // An event that maps to nothing has nothing to store.
+            if (events.Count == 0) return;
 
             await repository.AddRange(events);
             
-            // Saves and throws if the save fails or writes no rows, so an event that maps to
-            // nothing raises an exception.
+            // Saves and throws if the save fails or writes no rows.
             await new Domain.ValueObjects.Result<bool>().For(unitOfWork, true);
         }
     }
