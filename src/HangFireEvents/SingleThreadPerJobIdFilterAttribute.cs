@@ -39,11 +39,9 @@ public class SingleThreadPerJobIdFilterAttribute : JobFilterAttribute, IServerFi
     {
         // Check the Hangfire storage for jobs with the same ID that are currently processing.
 
-        var processingJobs = Hangfire.JobStorage.Current.GetMonitoringApi()
+        return Hangfire.JobStorage.Current.GetMonitoringApi()
             .ProcessingJobs(0, int.MaxValue)
             .Any(job => job.Key == jobId);
-
-        return processingJobs;
     }
 
     public void OnCreating(CreatingContext context)

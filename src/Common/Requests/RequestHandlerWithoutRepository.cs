@@ -7,10 +7,8 @@ namespace LANBERO.Application.Common.Requests;
 /// </summary>
 public abstract class RequestHandler<TRequest> : IRequestHandler<TRequest> where TRequest : IRequest
 {
-    // Methods
     protected abstract Task HandleRequest(TRequest request, CancellationToken cancellationToken);
 
-    // Constructors
     protected RequestHandler()
     {
     }
